@@ -54,7 +54,7 @@ namespace ClientSetup
             api.PathDetect(localzip);
             using (WebClient webClient = new WebClient())
             {
-                webClient.DownloadFileAsync(new Uri(zipurl), localzip);
+                webClient.DownloadFile(new Uri(zipurl), localzip);
             }
             System.Threading.Thread.Sleep(200);
             var tazuo = System.Windows.Forms.Application.StartupPath + tjson.StartExe;
