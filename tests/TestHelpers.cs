@@ -63,10 +63,10 @@ namespace ClientSetup.Tests
 
         public static string Desktop()
         {
-            var desktop = Path.Combine(Root, "Desktop");
-            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desktop);
-            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
-            return Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Path.Combine(Root, "Desktop"));
+            var desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+            Directory.CreateDirectory(desktop);
+            return desktop;
         }
 
         public static string NewFolder()
