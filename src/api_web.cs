@@ -48,8 +48,8 @@ namespace ClientSetup
                     string[] split = param.Split('&');
                     foreach (var item in split)
                     {
-                        String[] kv = item.Split('=');
-                        dic.Add(kv[0], kv[1]);
+                        String[] kv = item.Split(new[] { '=' }, 2);
+                        dic.Add(HttpUtility.UrlDecode(kv[0]), kv.Length > 1 ? HttpUtility.UrlDecode(kv[1]) : "");
                     }
                 }
                 HttpRes2020 res = HttpPost2020(url, dic, "application/x-www-form-urlencoded", false, timeOut, Referer);
@@ -112,7 +112,7 @@ namespace ClientSetup
                 {
                     HttpWResp = (HttpWebResponse)req.GetResponse();
                 }
-                catch (WebException ex)
+                catch (WebException ex) when (ex.Response != null)
                 {
                     HttpWResp = (HttpWebResponse)ex.Response;
                 }
@@ -169,6 +169,7 @@ namespace ClientSetup
 
                 Stream reqStream = req.GetRequestStream();
                 reqStream.Write(postData, 0, postData.Length);
+                reqStream.Close();
 
                 HttpWebResponse res = (HttpWebResponse)req.GetResponse();
 
@@ -188,13 +189,14 @@ namespace ClientSetup
                                 break;
 
                         }
-                        var SaveToPathP = string.Format(SaveToPath, extension);
+                        var SaveToPathP = SaveToPath = string.Format(SaveToPath, extension);
 
                         api.PathDetect(SaveToPathP);
                         Image downImage = System.Drawing.Image.FromStream(BackStream);
                         downImage.Save(SaveToPathP);
                         downImage.Dispose();
                     }
+                    res.Close();
                 }
 
                 return SaveToPath;
@@ -214,6 +216,7 @@ namespace ClientSetup
 
                 Stream reqStream = req.GetRequestStream();
                 reqStream.Write(postData, 0, postData.Length);
+                reqStream.Close();
 
                 HttpWebResponse res = (HttpWebResponse)req.GetResponse();
 
@@ -241,6 +244,7 @@ namespace ClientSetup
                         downImage.Dispose();
                         downImage = null;
                     }
+                    res.Close();
                 }
             }
 
@@ -369,7 +373,7 @@ namespace ClientSetup
                 {
                     web_resp = (HttpWebResponse)web_req.GetResponse();
                 }
-                catch (WebException ex)
+                catch (WebException ex) when (ex.Response != null)
                 {
                     web_resp = (HttpWebResponse)ex.Response;
                 }
@@ -381,7 +385,7 @@ namespace ClientSetup
                 };
                 if (ErrorReturnImmediately && res.StatusCode != 200)
                 {
-
+                    web_resp.Close();
                     return res;
                 }
                 try
@@ -441,7 +445,7 @@ namespace ClientSetup
                 {
                     HttpWResp = (HttpWebResponse)req.GetResponse();
                 }
-                catch (WebException ex)
+                catch (WebException ex) when (ex.Response != null)
                 {
                     HttpWResp = (HttpWebResponse)ex.Response;
                 }
@@ -454,7 +458,7 @@ namespace ClientSetup
                 };
                 if (ErrorReturnImmediately && res.StatusCode != 200)
                 {
-
+                    HttpWResp.Close();
                     return res;
                 }
                 try
@@ -510,7 +514,7 @@ namespace ClientSetup
                 {
                     HttpWResp = (HttpWebResponse)req.GetResponse();
                 }
-                catch (WebException ex)
+                catch (WebException ex) when (ex.Response != null)
                 {
                     HttpWResp = (HttpWebResponse)ex.Response;
                 }
@@ -523,7 +527,7 @@ namespace ClientSetup
                 };
                 if (ErrorReturnImmediately && res.StatusCode != 200)
                 {
-
+                    HttpWResp.Close();
                     return res;
                 }
                 try
@@ -609,7 +613,7 @@ namespace ClientSetup
                 catch (Exception)
                 {
                     req.Abort();
-                    HttpWResp.Close();
+                    if (HttpWResp != null) HttpWResp.Close();
                     return null;
                 }
                 finally

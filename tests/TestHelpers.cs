@@ -50,6 +50,25 @@ namespace ClientSetup.Tests
             return port;
         }
 
+        // 收下请求后不回答就断开连接的服务
+        public static string Dropping()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    using (var c = l.AcceptTcpClient())
+                    {
+                        c.ReceiveTimeout = 300;
+                        try { while (c.GetStream().Read(new byte[4096], 0, 4096) > 0) { } } catch (IOException) { }
+                    }
+                }
+            }) { IsBackground = true }.Start();
+            return "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/";
+        }
+
         public void Dispose()
         {
             listener.Close();

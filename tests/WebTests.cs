@@ -56,6 +56,10 @@ namespace ClientSetup.Tests
 
                 Assert.Equal("ok", PostOrGet.HttpPost(server.Url, new Dictionary<string, string> { { "名", "a b" } }));
                 Assert.Equal("%e5%90%8d=a+b", server.Text);
+
+                // 值里的 = 不截断，没有 = 的项不出错，已编码的值不再编码一次
+                Assert.Equal("ok", PostOrGet.HttpPost(server.Url, "a=1%2B1&b=YWJj==&c"));
+                Assert.Equal("a=1%2b1&b=YWJj%3d%3d&c=", server.Text);
             }
         }
 
@@ -68,6 +72,19 @@ namespace ClientSetup.Tests
                 Assert.Equal(500, res.StatusCode);
                 Assert.Equal("", res.ResponseText);
             }
+        }
+
+        [Fact]
+        public void A_dropped_connection_gives_a_WebException_or_null()
+        {
+            var url = TestServer.Dropping();
+            Assert.Throws<System.Net.WebException>(() => PostOrGet.HttpPost(url, "a=1"));
+            Assert.Throws<System.Net.WebException>(() => PostOrGet.HttpSoap(url, "<a/>"));
+            Assert.Throws<System.Net.WebException>(() => PostOrGet.PostJson(url, new { a = 1 }));
+            var file = Path.Combine(TestDirs.NewFolder(), "up.bin");
+            File.WriteAllBytes(file, new byte[] { 1 });
+            Assert.Throws<System.Net.WebException>(() => PostOrGet.HttpUploadFile2020(url, file));
+            Assert.Null(PostOrGet.GetStream(url));
         }
 
         [Fact]
