@@ -118,6 +118,7 @@ namespace ClientSetup
             catch (Exception e)
             {
                 if (MessPush != null) MessPush(e.Message, 0);
+                throw;
             }
 
         }

@@ -59,7 +59,7 @@ namespace ClientSetup.Tests
         public void UnzipFile_reports_missing_zip()
         {
             var messages = new List<Tuple<string, int>>();
-            api.UnzipFile(Path.Combine(TestDirs.NewFolder(), "none.zip"), TestDirs.NewFolder(), (m, p) => messages.Add(Tuple.Create(m, p)));
+            Assert.Throws<FileNotFoundException>(() => api.UnzipFile(Path.Combine(TestDirs.NewFolder(), "none.zip"), TestDirs.NewFolder(), (m, p) => messages.Add(Tuple.Create(m, p))));
             Assert.Single(messages);
             Assert.Equal(0, messages[0].Item2);
             Assert.NotEmpty(messages[0].Item1);
