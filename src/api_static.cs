@@ -12,6 +12,6 @@ namespace ClientSetup
         public static string ClientName = "T252WinForm";
         public static string ClientText = "T252申报助手";
         public static string StartExe = "WinFormCef财务.exe";
-        public static string Server = "http://clientupdate.example";
+        public static string Server = "https://clientupdate.example";
     }
 }
