@@ -24,11 +24,11 @@ namespace ClientSetup
             double FreeSpace = 0;
             DiskName = DiskName.ToUpper() + ":\\";
             DriveInfo[] drives = System.IO.DriveInfo.GetDrives();
-            foreach (DriveInfo rive in drives)
+            foreach (DriveInfo drive in drives)
             {
-                if (rive.Name == DiskName)
+                if (drive.Name == DiskName)
                 {
-                    FreeSpace = rive.TotalFreeSpace / 1048576.0;
+                    FreeSpace = drive.TotalFreeSpace / 1048576.0;
                     break;
                 }
             }
@@ -88,24 +88,20 @@ namespace ClientSetup
         public static void UnzipFile(string zipFilePath, string extractPath, Action<string, int> MessPush = null)
         {
             PathDetect(extractPath);
-            int res = 0;
             try
             {
-                var zipFile_path = zipFilePath;
-                var extractio_path =extractPath;
                 var options = new ReadOptions { Encoding = Encoding.Default };
-                using (var zip = ZipFile.Read(zipFile_path, options))
+                using (var zip = ZipFile.Read(zipFilePath, options))
                 {
                     int i = 1;
                     decimal count = Convert.ToDecimal(zip.Count);
                     foreach (ZipEntry e in zip)
                     {
                         int pr = Convert.ToInt32((decimal)i / count * 100);
-                        res = pr;
                         if (MessPush != null) MessPush("正在解压" + e.FileName, pr);
-                        if (IsEntryInsideFolder(extractio_path, e.FileName))
+                        if (IsEntryInsideFolder(extractPath, e.FileName))
                         {
-                            e.Extract(extractio_path, ExtractExistingFileAction.OverwriteSilently);
+                            e.Extract(extractPath, ExtractExistingFileAction.OverwriteSilently);
                         }
                         else if (MessPush != null)
                         {
@@ -143,7 +139,6 @@ namespace ClientSetup
         public static void CreatShortcut(string shortcutPath, string apppath, string WorkingDirectory,string description)
         {
 
-            string shortcutFileName = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory), "快捷方式名称.lnk");
             if (!System.IO.File.Exists(shortcutPath))
             {
                 IWshShell shell = new WshShellClass();
