@@ -57,7 +57,6 @@ namespace ClientSetup
                 webClient.DownloadFile(new Uri(zipurl), localzip);
             }
             System.Threading.Thread.Sleep(200);
-            var tazuo = System.Windows.Forms.Application.StartupPath + tjson.StartExe;
         }
         #endregion
     }
