@@ -85,7 +85,7 @@ namespace ClientSetup
             /// 返回证书组
             /// </summary>
             /// <returns></returns>
-            private static X509CertificateCollection ValidateServerCertificate()
+            private static X509CertificateCollection GetClientCertificates()
             {
                 X509CertificateCollection col = new X509CertificateCollection();
                 return col;
@@ -95,7 +95,7 @@ namespace ClientSetup
             {
 
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
-                req.ClientCertificates = ValidateServerCertificate();
+                req.ClientCertificates = GetClientCertificates();
                 req.ContentType = contentType;
                 req.Method = "POST";
                 req.Timeout = 30000;
@@ -158,7 +158,7 @@ namespace ClientSetup
             public static string HttpDownLoad(string url, string param, string SaveToPath)
             {
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
-                req.ClientCertificates = ValidateServerCertificate();
+                req.ClientCertificates = GetClientCertificates();
                 req.ContentType = "application/x-www-form-urlencoded";
                 req.Method = "POST";
                 req.Timeout = 20000;
@@ -205,7 +205,7 @@ namespace ClientSetup
             public static void HttpDownLoadAsStreamAndFlush(string url, string param)
             {
                 HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(url);
-                req.ClientCertificates = ValidateServerCertificate();
+                req.ClientCertificates = GetClientCertificates();
                 req.ContentType = "application/x-www-form-urlencoded";
                 req.Method = "POST";
                 req.Timeout = 20000;
@@ -260,7 +260,7 @@ namespace ClientSetup
             {
 
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);//初始化请求对象
-                req.ClientCertificates = ValidateServerCertificate();
+                req.ClientCertificates = GetClientCertificates();
                 req.Method = "GET";
                 req.Timeout = 20000;
                 HttpWebResponse res = (HttpWebResponse)req.GetResponse();//发送请求并获取相应回应数据
@@ -420,7 +420,7 @@ namespace ClientSetup
             {
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);//初始化请求对象
                 req.Referer = Referer;
-                req.ClientCertificates = ValidateServerCertificate();
+                req.ClientCertificates = GetClientCertificates();
                 req.Proxy = null;
                 req.ContentType = contentType;
                 req.Method = "POST";
@@ -494,7 +494,7 @@ namespace ClientSetup
             public static HttpRes2020 PostJson2020(string url, Object tjson, bool ErrorReturnImmediately = false, int timeOut = 30000)
             {
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
-                req.ClientCertificates = ValidateServerCertificate();
+                req.ClientCertificates = GetClientCertificates();
                 req.ContentType = "application/json; charset=utf-8";
                 req.Method = "POST";
                 req.Timeout = timeOut;
@@ -570,7 +570,7 @@ namespace ClientSetup
             public static MemoryStream GetStream(string url, Object tjson = null, int timeOut = 30000, string Method = "GET", System.Net.WebProxy proxy = null)
             {
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
-                req.ClientCertificates = ValidateServerCertificate();
+                req.ClientCertificates = GetClientCertificates();
                 if (proxy!=null)
                 {
                     req.Proxy = proxy;
