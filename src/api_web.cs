@@ -87,8 +87,7 @@ namespace ClientSetup
             /// <returns></returns>
             private static X509CertificateCollection GetClientCertificates()
             {
-                X509CertificateCollection col = new X509CertificateCollection();
-                return col;
+                return new X509CertificateCollection();
             }
 
             private static string PostHttp(string url, string param, string contentType)
@@ -189,11 +188,11 @@ namespace ClientSetup
                                 break;
 
                         }
-                        var SaveToPathP = SaveToPath = string.Format(SaveToPath, extension);
+                        SaveToPath = string.Format(SaveToPath, extension);
 
-                        api.PathDetect(SaveToPathP);
+                        api.PathDetect(SaveToPath);
                         Image downImage = System.Drawing.Image.FromStream(BackStream);
-                        downImage.Save(SaveToPathP);
+                        downImage.Save(SaveToPath);
                         downImage.Dispose();
                     }
                     res.Close();
@@ -225,17 +224,6 @@ namespace ClientSetup
                     Stream BackStream = res.GetResponseStream();
                     if (BackStream != null)
                     {
-                        string extension = string.Empty;
-                        switch (res.ContentType)
-                        {
-                            case "image/jpeg":
-                                extension = "jpg";
-                                break;
-                            case "image/png":
-                                extension = "png";
-                                break;
-
-                        }
                         Image downImage = Image.FromStream(BackStream);
                         MemoryStream ms = new MemoryStream();
                         downImage.Save(ms, ImageFormat.Jpeg);
